@@ -157,8 +157,8 @@ namespace EventExtractorLib
 
             if (!dateHasYear)
             {
-                // A date with no year takes the sent date's year. Line 185 may later push it one
-                // year forward.
+                // A date with no year takes the sent date's year. The rollover after parsing may
+                // push it one year forward.
                 setDate = setDate + ", " + emailSentDate.Year;
             }
 
@@ -206,20 +206,20 @@ namespace EventExtractorLib
                 dateTime = DateTime.MinValue;
             }
 
-            // If no am/pm was written and the guess lands before the sent date, the time is moved
-            // to the other half of the day. For example, 9:00am becomes 9:00pm.
+            // A yearless date still in the past rolls to next year. "Jan 5" in a mail sent Dec 20
+            // becomes Jan 5 of the following year. A date on the sent day itself stays.
+            if (!dateHasYear && dateTime != DateTime.MinValue && dateTime.Date < emailSentDate.Date)
+            {
+                dateTime = dateTime.AddYears(1);
+            }
+            // If no am/pm was written and the guess still lands before the sent date, the time is
+            // moved to the other half of the day. For example, 9:00am becomes 9:00pm.
             if (!Regex.IsMatch(timeString, "((a|p)\\.?m\\.?)", RegexOptions.Multiline | RegexOptions.IgnoreCase)
                 && timeString != ""
                 && dateTime != DateTime.MinValue
                 && dateTime < emailSentDate)
             {
                 dateTime = dateTime.AddHours(12);
-            }
-            // A yearless date still in the past rolls to next year. "Jan 5" in a mail sent Dec 20
-            // becomes Jan 5 of the following year.
-            if (!dateHasYear && dateTime != DateTime.MinValue && dateTime < emailSentDate)
-            {
-                dateTime = dateTime.AddYears(1);
             }
 
             return dateTime;
