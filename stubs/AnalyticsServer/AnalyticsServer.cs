@@ -28,7 +28,8 @@ class AnalyticsServer
                 {
                     Console.WriteLine(requestLine[0] + " " + new Uri(new Uri("http://localhost"), requestLine[1]).PathAndQuery);
                 }
-                byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                // Mono's client takes keep-alive from Proxy-Connection when it talks to a proxy.
+                byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                 stream.Write(answer, 0, answer.Length);
             }
         }
