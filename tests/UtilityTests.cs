@@ -130,8 +130,10 @@ public class UtilityTests
                 using (TcpClient client = accept.Result)
                 using (NetworkStream stream = client.GetStream())
                 {
-                    received.Add(new StreamReader(stream).ReadLine());
-                    byte[] answer = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                    StreamReader request = new StreamReader(stream);
+                    received.Add(request.ReadLine());
+                    while (!string.IsNullOrEmpty(request.ReadLine())) { }
+                    byte[] answer = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nProxy-Connection: close\r\n\r\n");
                     stream.Write(answer, 0, answer.Length);
                 }
             }
