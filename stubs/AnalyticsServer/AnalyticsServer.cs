@@ -9,12 +9,11 @@ using System.Text;
 
 class AnalyticsServer
 {
-    static void Main(string[] args)
+    static void Main()
     {
-        int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
-        TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 8080);
         listener.Start();
-        Console.WriteLine("Analytics stand-in listening on 127.0.0.1:" + port);
+        Console.WriteLine("Analytics stand-in listening on 127.0.0.1:8080");
         while (true)
         {
             using (TcpClient client = listener.AcceptTcpClient())
@@ -22,8 +21,7 @@ class AnalyticsServer
             {
                 StreamReader reader = new StreamReader(stream);
                 string[] requestLine = (reader.ReadLine() ?? "").Split(' ');
-                string header;
-                while (!string.IsNullOrEmpty(header = reader.ReadLine())) { }
+                while (!string.IsNullOrEmpty(reader.ReadLine())) { }
                 if (requestLine.Length > 1)
                 {
                     Console.WriteLine(requestLine[0] + " " + new Uri(new Uri("http://localhost"), requestLine[1]).PathAndQuery);
