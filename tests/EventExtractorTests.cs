@@ -74,11 +74,20 @@ public class EventExtractorTests : IDisposable
     }
 
     [Fact]
+    public void NoonAndMidnightKeepTheirHalfOfTheDay()
+    {
+        DateTime afternoon = new DateTime(2026, 12, 9, 14, 0, 0);
+        Assert.Equal(new DateTime(2026, 12, 9, 12, 0, 0), extractor.extractStartDateTime("Lunch at noon", afternoon));
+        Assert.Equal(new DateTime(2026, 12, 9, 0, 0, 0), extractor.extractStartDateTime("Deploy at midnight", afternoon));
+    }
+
+    [Fact]
     public void EndRules()
     {
         DateTime start = new DateTime(2026, 12, 11, 14, 0, 0);
         Assert.Equal(new DateTime(2026, 12, 11, 16, 30, 0), extractor.extractEndDateTime("Friday at 2 until 4:30pm", start));
         Assert.Equal(new DateTime(2026, 12, 11, 23, 0, 0), extractor.extractEndDateTime("Friday 8-11pm", start));
+        Assert.Equal(new DateTime(2026, 12, 11, 17, 0, 0), extractor.extractEndDateTime("Friday at 2, ends at 5", start));
         Assert.Equal(start.AddHours(1), extractor.extractEndDateTime("Friday at 2", start));
     }
 

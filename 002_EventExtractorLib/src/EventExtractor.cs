@@ -166,10 +166,10 @@ namespace EventExtractorLib
 
             //clean up time
             string setTime = string.Copy(timeString);
-            setTime = Regex.Replace(setTime, "noon", "12:00pm", RegexOptions.Multiline | RegexOptions.IgnoreCase);
-            setTime = Regex.Replace(setTime, "midnight", "12:00am", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            setTime = Regex.Replace(setTime, "noon(ish)?", "12:00pm", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            setTime = Regex.Replace(setTime, "midnight(ish)?", "12:00am", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             // Lead-in words are removed before spaces are collapsed, so "at 7 pm" becomes "7pm".
-            setTime = Regex.Replace(setTime, "at|to|from|until|around", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            setTime = Regex.Replace(setTime, "ends?|at|to|from|until|around", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             setTime = Regex.Replace(setTime, "[ .\\-\\n\\r\\t]", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             // "o'clock" and "ish" become ":00", so "7ish" becomes "7:00".
             setTime = Regex.Replace(setTime, "o('|’)?clock|ish", ":00", RegexOptions.Multiline | RegexOptions.IgnoreCase);
@@ -212,9 +212,9 @@ namespace EventExtractorLib
             {
                 dateTime = dateTime.AddYears(1);
             }
-            // If no am/pm was written and the guess still lands before the sent date, the time is
-            // moved to the other half of the day. For example, 9:00am becomes 9:00pm.
-            if (!Regex.IsMatch(timeString, "((a|p)\\.?m\\.?)", RegexOptions.Multiline | RegexOptions.IgnoreCase)
+            // If no am/pm, noon or midnight was written and the guess still lands before the sent
+            // date, the time is moved to the other half of the day. For example, 9:00am becomes 9:00pm.
+            if (!Regex.IsMatch(timeString, "((a|p)\\.?m\\.?)|noon|midnight", RegexOptions.Multiline | RegexOptions.IgnoreCase)
                 && timeString != ""
                 && dateTime != DateTime.MinValue
                 && dateTime < emailSentDate)
