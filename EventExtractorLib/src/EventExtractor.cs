@@ -62,8 +62,8 @@ namespace EventExtractorLib
                 // Without a labelled field, this looks for a preposition followed by capitalised
                 // words, for example "at Room 4B". Case matters here, so the options omit
                 // IgnoreCase.
-                string atSomeoneDotLocation = "\\s+((i|I)n|(a|A)t|(n|N)ear|(b|B)ehind|(b|B)etween)(\\s*((\\d*)?(the|of|and|in)?\\s*([A-Z][\\w-&/'’]*\\s*\\d*)))+";
-                locationMatch = Regex.Match(source, atSomeoneDotLocation, RegexOptions.Multiline);
+                string prepositionPattern = "\\s+((i|I)n|(a|A)t|(n|N)ear|(b|B)ehind|(b|B)etween)(\\s*((\\d*)?(the|of|and|in)?\\s*([A-Z][\\w-&/'’]*\\s*\\d*)))+";
+                locationMatch = Regex.Match(source, prepositionPattern, RegexOptions.Multiline);
             }
             return cleanLocationString(locationMatch.ToString());
         }
@@ -89,7 +89,7 @@ namespace EventExtractorLib
             return date.AddDays(daysToAdd);
 		}
 		
-		private DayOfWeek convertToDayOfTheWeek(String dayString, DateTime startDayOfWeek)
+		private DayOfWeek convertToDayOfTheWeek(String dayString, DateTime referenceDate)
 		{	
 			dayString = dayString.ToLower();
             // Whitespace is removed so "day after tomorrow" compares equal to "dayaftertomorrow".
@@ -103,14 +103,12 @@ namespace EventExtractorLib
 				case "thursday": return DayOfWeek.Thursday;
 				case "friday": return DayOfWeek.Friday;
 				case "saturday": return DayOfWeek.Saturday;
-                case "tomorrow": 
-                    DateTime date = startDayOfWeek.AddDays(1);
-                    return date.DayOfWeek;
-                case "dayaftertomorrow": return startDayOfWeek.AddDays(2).DayOfWeek;
+                case "tomorrow": return referenceDate.AddDays(1).DayOfWeek;
+                case "dayaftertomorrow": return referenceDate.AddDays(2).DayOfWeek;
 			}
 			// Any unrecognised word maps to the reference day's own weekday, which
 			// getDateOfNextWeekday then turns into one week later.
-			return startDayOfWeek.DayOfWeek;
+			return referenceDate.DayOfWeek;
 		}
 
 
@@ -118,14 +116,14 @@ namespace EventExtractorLib
 		
 		private Match extractDate(string source)
         {
-            string pattern1 = "\\b(((Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sept?|Oct|Nov|Dec)[.?!,&\\s])|(J(anuary|u(ne|ly))|February|Ma(rch|y)|A(pril|ugust)|(((Sept|Nov|Dec)em)|Octo)ber))(\\s*[0-3]?\\d(th|rd|nd|st)?)((,| )\\s*(19|20)\\d\\d)?\\b";
+            string monthNamePattern = "\\b(((Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sept?|Oct|Nov|Dec)[.?!,&\\s])|(J(anuary|u(ne|ly))|February|Ma(rch|y)|A(pril|ugust)|(((Sept|Nov|Dec)em)|Octo)ber))(\\s*[0-3]?\\d(th|rd|nd|st)?)((,| )\\s*(19|20)\\d\\d)?\\b";
 
-            Match dateMatch = Regex.Match(source, pattern1, RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            Match dateMatch = Regex.Match(source, monthNamePattern, RegexOptions.Multiline | RegexOptions.IgnoreCase);
 
             if (!dateMatch.Success)
             {
-                string pattern2 = "\\b(0?[1-9]|1[012])[/](0?[1-9]|[12][0-9]|3[01])([/](19|20)?\\d\\d)?\\b";
-                dateMatch = Regex.Match(source, pattern2, RegexOptions.Multiline | RegexOptions.IgnoreCase);
+                string numericPattern = "\\b(0?[1-9]|1[012])[/](0?[1-9]|[12][0-9]|3[01])([/](19|20)?\\d\\d)?\\b";
+                dateMatch = Regex.Match(source, numericPattern, RegexOptions.Multiline | RegexOptions.IgnoreCase);
             }
 
             return dateMatch;
@@ -265,8 +263,8 @@ namespace EventExtractorLib
         {
             bool weekly = false;
             // Plural day names, such as "Tuesdays", are read as a weekly repeat.
-            string weaklyReg = "(Sun|Mon|Tues|Wednes|Thurs|Fri|Satur)days";
-            Match weeklyMatch = Regex.Match(source, weaklyReg, RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            string weeklyReg = "(Sun|Mon|Tues|Wednes|Thurs|Fri|Satur)days";
+            Match weeklyMatch = Regex.Match(source, weeklyReg, RegexOptions.Multiline | RegexOptions.IgnoreCase);
             if (weeklyMatch.Success)
             {
                 weekly = true;
