@@ -141,7 +141,7 @@ namespace EventExtractorLib
         {
 
             //Clean up date
-            string setDate = string.Copy(dateString);
+            string setDate = dateString;
             // This strips ordinal suffixes ("5th" -> "5"). It also removes "st" inside "August",
             // leaving "Augu", which the next line restores.
             setDate = Regex.Replace(setDate, "(th|rd|nd|st)", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
@@ -163,7 +163,7 @@ namespace EventExtractorLib
 
 
             //clean up time
-            string setTime = string.Copy(timeString);
+            string setTime = timeString;
             setTime = Regex.Replace(setTime, "noon(ish)?", "12:00pm", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             setTime = Regex.Replace(setTime, "midnight(ish)?", "12:00am", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             // Lead-in words are removed before spaces are collapsed, so "at 7 pm" becomes "7pm".
@@ -278,8 +278,8 @@ namespace EventExtractorLib
             bool hasYear = false;
             // This is the same pair of patterns as extractDate, except the year part is required
             // rather than optional.
-            string yearSource = "\\b(((Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sept?|Oct|Nov|Dec)[.?!,&\\s])|(J(anuary|u(ne|ly))|February|Ma(rch|y)|A(pril|ugust)|(((Sept|Nov|Dec)em)|Octo)ber))(\\s*[0-3]?\\d(th|rd|nd|st)?)((,| )\\s*(19|20)\\d\\d)\\b|\\b(0?[1-9]|1[012])[/](0?[1-9]|[12][0-9]|3[01])([/](19|20)?\\d\\d)\\b"; ;
-            Match yearMatch = Regex.Match(dateSource, yearSource, RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            string yearPattern = "\\b(((Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sept?|Oct|Nov|Dec)[.?!,&\\s])|(J(anuary|u(ne|ly))|February|Ma(rch|y)|A(pril|ugust)|(((Sept|Nov|Dec)em)|Octo)ber))(\\s*[0-3]?\\d(th|rd|nd|st)?)((,| )\\s*(19|20)\\d\\d)\\b|\\b(0?[1-9]|1[012])[/](0?[1-9]|[12][0-9]|3[01])([/](19|20)?\\d\\d)\\b";
+            Match yearMatch = Regex.Match(dateSource, yearPattern, RegexOptions.Multiline | RegexOptions.IgnoreCase);
             if (yearMatch.Success)
             {
                 hasYear = true;
@@ -300,12 +300,11 @@ namespace EventExtractorLib
             else {
                 sourceText = subject + " " + remove_quoted_messages(body);
             }
-            EventExtractor extractor = new EventExtractor();
-            DateTime start = extractor.extractStartDateTime(sourceText, sentOn);
+            DateTime start = extractStartDateTime(sourceText, sentOn);
             if (start != DateTime.MinValue)
             {
-                DateTime end = extractor.extractEndDateTime(sourceText, start);
-                String location = extractor.extractLocation(sourceText);
+                DateTime end = extractEndDateTime(sourceText, start);
+                String location = extractLocation(sourceText);
                 EventStruct foundEvent = new EventStruct();
                 foundEvent.eventBody = body;
                 foundEvent.eventEnd = end;
