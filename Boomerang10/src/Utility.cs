@@ -16,9 +16,7 @@ namespace Boomerang10
             Outlook.Folders subFolders = rootFolder.Folders;
             try
             {
-                Outlook.Folder boomerangFolder = subFolders.Add("Boomerang", Type.Missing)
-                as Outlook.Folder;
-                return boomerangFolder;
+                return subFolders.Add("Boomerang", Type.Missing) as Outlook.Folder;
             }
             catch
             {
@@ -31,20 +29,17 @@ namespace Boomerang10
 
         public static Outlook.Folder GetBoomerangFolder()
         {
-            Outlook.Folder boomerangFolder = null;
             try
             {
                 Outlook.Folder rootFolder = Globals.ThisAddIn.Application.Session.DefaultStore.GetRootFolder()
                 as Outlook.Folder;
-                boomerangFolder = rootFolder.Folders["Boomerang"] as Outlook.Folder;
-                return boomerangFolder;
+                return rootFolder.Folders["Boomerang"] as Outlook.Folder;
             }
             catch (Exception)
             {
                 try
                 {
-                    boomerangFolder = CreateBoomerangFolder();
-                    return boomerangFolder;
+                    return CreateBoomerangFolder();
                 }
                 catch (Exception)
                 {
@@ -59,11 +54,9 @@ namespace Boomerang10
             {
                 try
                 {
-                    Outlook.Folder returnFolder = null;
                     Outlook.Folder rootFolder = Globals.ThisAddIn.Application.Session.DefaultStore.GetRootFolder()
                     as Outlook.Folder;
-                    returnFolder = rootFolder.Folders["Inbox"] as Outlook.Folder;
-                    return returnFolder;
+                    return rootFolder.Folders["Inbox"] as Outlook.Folder;
                 }
                 catch
                 {
@@ -76,8 +69,7 @@ namespace Boomerang10
                 {
                     string returnFolderEID = Boomerang10.Properties.Settings.Default.ReturnFolderEID;
                     string returnFolderSID = Boomerang10.Properties.Settings.Default.ReturnFolderSID;
-                    Outlook.Folder returnFolder = null;
-                    returnFolder = Globals.ThisAddIn.Application.Session.GetFolderFromID(returnFolderEID, returnFolderSID) as Outlook.Folder;
+                    Outlook.Folder returnFolder = Globals.ThisAddIn.Application.Session.GetFolderFromID(returnFolderEID, returnFolderSID) as Outlook.Folder;
                     if (returnFolder == null)
                     {
                         MessageBox.Show("The folder you chose for Boomerang to return messages is missing.\n" +
